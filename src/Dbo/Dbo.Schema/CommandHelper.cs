@@ -1,0 +1,16 @@
+using System;
+
+namespace PELNOVAN.Data.Dbo.Schema
+{
+    public static class CommandHelper
+    {
+        public static object ToDbValue(object? value)
+        {
+            if (value == null)
+            {
+                return DBNull.Value;
+            }
+            return value;
+        }
+    }
+}
