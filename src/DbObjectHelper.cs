@@ -94,7 +94,7 @@ namespace PELNOVAN.Data.Dbo
     }
 
 
-    public static int GetNextId( DbMapping dbMapping , Factory.IDataFactory dataFactory )
+    public static int GetNextId( DbMapping dbMapping , PELNOVAN.Data.Factory.IDataFactory dataFactory )
     {
       string sql = "SELECT MAX(" + dbMapping.PrimaryKeyColumnName + ") FROM " + dbMapping.TableName;
       int lastId = dataFactory.ExecuteScalar< int >( sql );

@@ -4,7 +4,7 @@ namespace PELNOVAN.Data.Dbo.Schema
 {
     public static class CommandHelper
     {
-        public static object ToDbValue(object? value)
+        public static object ToDbValue(this object? value)
         {
             if (value == null)
             {

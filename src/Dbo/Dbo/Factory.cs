@@ -8,12 +8,12 @@ namespace PELNOVAN.Data.Dbo
 {
     public static class Factory
     {
-        public static TDbo Get<TDbo>(int id, bool throwExceptionIfNotExists = true) where TDbo : class, IDbObject<int>, new()
+        public static TDbo Get<TDbo>(int id, bool throwExceptionIfNotExists = true) where TDbo : class, Internal.IDbObject<int>, new()
         {
             return Dbo.Internal.Factory<int>.Get<TDbo>(id, throwExceptionIfNotExists);
         }
 
-        public static async Task<TDbo> GetAsync<TDbo>(int id, bool throwExceptionIfNotExists = true) where TDbo : class, IDbObject<int>, new()
+        public static async Task<TDbo> GetAsync<TDbo>(int id, bool throwExceptionIfNotExists = true) where TDbo : class, Internal.IDbObject<int>, new()
         {
             return await Dbo.Internal.Factory<int>.GetAsync<TDbo>(id, throwExceptionIfNotExists).ConfigureAwait(false);
         }

@@ -16,7 +16,7 @@ namespace PELNOVAN.Data.Dbo
 #pragma warning disable CA1062 // Validate arguments of public methods
 #pragma warning disable CA1307 // Specify StringComparison for clarity
     [System.Diagnostics.DebuggerDisplay("{DebuggerDisplay,nq}")]
-    public readonly struct Pk<TDbo> : IEquatable<Pk<TDbo>>, IComparable<Pk<TDbo>> where TDbo : IDbObject<int>
+    public readonly struct Pk<TDbo> : IEquatable<Pk<TDbo>>, IComparable<Pk<TDbo>> where TDbo : Internal.IDbObject<int>
     {
         public static bool operator ==(Pk<TDbo> left, Pk<TDbo> right) => left.Equals(right);
 

@@ -1,7 +1,6 @@
 using Dapper;
 using FastExpressionCompiler;
 using PELNOVAN.Data.Dbo.Context;
-using PELNOVAN.Data.Dbo.Exceptions;
 using PELNOVAN.Data.Dbo.Internal.Expressions;
 using PELNOVAN.Data.Dbo.Schema;
 using PELNOVAN.Data.Factory;
@@ -195,7 +194,7 @@ namespace PELNOVAN.Data.Dbo.Internal
             {
                 Row<TRow>.SetValue(
                     row: this.Row,
-                    memberName: column.ColumnName,
+                    columnName: column.ColumnName,
                     value: column.DefaultValue.GetDefaulValue());
             }
 
@@ -687,12 +686,11 @@ namespace PELNOVAN.Data.Dbo.Internal
                 {
                     var value = Row<TRow>.GetValue(
                         row: this.Row,
-                        memberName: propertyMapping.Key,
-                        throwExceptionForUnknownMember: true);
+                        columnName: propertyMapping.Key);
 
                     Row<TDestinationRow>.SetValue(
                         row: destinationRow,
-                        memberName: propertyMapping.Key,
+                        columnName: propertyMapping.Key,
                         value: value);
                 }
             }
@@ -736,12 +734,12 @@ namespace PELNOVAN.Data.Dbo.Internal
 
         protected object GetRowValue(string columnName)
         {
-            return Row<TRow>.GetValue(row: this.Row, memberName: columnName, throwExceptionForUnknownMember: true);
+            return Row<TRow>.GetValue(row: this.Row, columnName: columnName);
         }
 
         protected void SetRowValue(string columnName, object value)
         {
-            Row<TRow>.SetValue(row: this.Row, memberName: columnName, value: value);
+            Row<TRow>.SetValue(row: this.Row, columnName: columnName, value: value);
         }
 
         protected virtual void InnerClone(DbObject<TRow, TId> clone)
@@ -877,9 +875,9 @@ namespace PELNOVAN.Data.Dbo.Internal
                 if (actualLength > column.CharacterMaxLength.Value)
                 {
                     throw new CharacterMaxLengthExceededException(
-                        columnInfo: column,
-                        columnValue: rowValues[column.ColumnName],
-                        columnValueLength: actualLength);
+                        column: column,
+                        value: rowValues[column.ColumnName],
+                        valueLength: actualLength);
                 }
             }
         }

@@ -1,0 +1,6 @@
+namespace PELNOVAN.Data.Dbo.Context
+{
+    public interface INewRowContext : IContext
+    {
+    }
+}

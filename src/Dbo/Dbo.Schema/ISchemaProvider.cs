@@ -1,0 +1,7 @@
+namespace PELNOVAN.Data.Dbo.Schema
+{
+    public interface ISchemaProvider
+    {
+        ITable GetSchema(DbMapping dbMapping);
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Data.Common;
+using PELNOVAN.Data.Factory;
+
+namespace PELNOVAN.Data.Dbo.Schema
+{
+    public interface IUpdateCommand
+    {
+        string CommandText { get; }
+
+        IReadOnlyList<IParameter> Parameters { get; }
+
+        DbCommand GetCommand(IDictionary<string, object?> objectValues, IDictionary<string, object?> objectValuesBefore, IDataFactory context);
+    }
+}
