@@ -1,5 +1,3 @@
-using PELNOVAN.Data.Dbo.Context;
-
 namespace PELNOVAN.Data.Dbo.Tests
 {
     // The caller's mapped rows and db-objects.
@@ -46,6 +44,24 @@ namespace PELNOVAN.Data.Dbo.Tests
         }
 
         public Item(DbObjectArgs args) : base(args)
+        {
+        }
+    }
+
+    public class TagRow
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    [DbMapping("Tag", "Id", identityPrimaryKey: false)]
+    public class Tag : DbObject<TagRow>
+    {
+        public Tag()
+        {
+        }
+
+        public Tag(DbObjectArgs args) : base(args)
         {
         }
     }
