@@ -18,6 +18,10 @@ namespace PELNOVAN.Data.Dbo.Tests
 
         public const string Item = "CREATE TABLE [Item] ([Id] int IDENTITY(1,1) PRIMARY KEY, [Name] nvarchar(50) NULL, [RowID] rowversion)";
 
+        public const string Doc = "CREATE TABLE [Doc] ([Id] int IDENTITY(1,1) PRIMARY KEY, [Title] nvarchar(10) NULL, [ObjectGUID] uniqueidentifier NULL, [RowID] rowversion)";
+
+        public const string Line = "CREATE TABLE [Line] ([Id] int IDENTITY(1,1) PRIMARY KEY, [DocId] int NOT NULL, [Sort] int NOT NULL)";
+
         public Database(params string[] ddl) : this(null, ddl)
         {
         }

@@ -1,3 +1,7 @@
+using PELNOVAN.Data.Dbo.Context;
+using PELNOVAN.Data.Management.ChildrenInfo;
+using PELNOVAN.Tools.Collections.ChangeTrackingList;
+
 namespace PELNOVAN.Data.Dbo.Tests
 {
     // The caller's mapped rows and db-objects.
@@ -64,5 +68,118 @@ namespace PELNOVAN.Data.Dbo.Tests
         public Tag(DbObjectArgs args) : base(args)
         {
         }
+    }
+
+    [DbMapping("Person", "Id", dbContextName: "archive")]
+    public class ArchivedPerson : DbObject<PersonRow>
+    {
+        public ArchivedPerson()
+        {
+        }
+
+        public ArchivedPerson(DbObjectArgs args) : base(args)
+        {
+        }
+    }
+
+    public class DocRow
+    {
+        public int Id { get; set; }
+        public string Title { get; set; }
+        public Guid? ObjectGUID { get; set; }
+        public byte[] RowID { get; set; }
+    }
+
+    public class DocStore
+    {
+        public LineList Lines = new();
+        public string Value;
+    }
+
+    /// <summary>NDM-managed, with a rowversion; overrides the hooks as a caller would.</summary>
+    [DbMapping("Doc", "Id", ndmObjectManaged: true, concurrencyStrategy: ConcurrencyStrategy.RowVersion)]
+    public class Doc : DbObject<DocRow>, IChildrenInfo
+    {
+        public INewRowContext NewRowContext;
+        public bool LogNewRow;
+        public string FollowUpTitle;
+        public bool CallBaseInnerUpdateTwice;
+        public Doc ClonedFrom;
+        public List<Guid> Children = new();
+
+        public Doc()
+        {
+        }
+
+        public Doc(DbObjectArgs args) : base(args)
+        {
+        }
+
+        public override bool GenerateChangeLogForNewRow => LogNewRow;
+
+        public DocStore DocStore => (DocStore)Store;
+
+        public Info GetChildrenInfo(IUpdateContext context) => new(Children.ToList());
+
+        public void CopyTo(DocRow row, IDictionary<string, bool> copyMapping) => InnerCopyTo(row, copyMapping);
+
+        public UpdateContext NewUpdateContext(IContext context) => GetNewUpdateContext(context);
+
+        public DeleteContext NewDeleteContext(IContext context) => GetNewDeleteContext(context);
+
+        protected override void InnerNewRow(INewRowContext context) => NewRowContext = context;
+
+        protected override void InnerUpdate(IUpdateContext context)
+        {
+            base.InnerUpdate(context);
+            if (CallBaseInnerUpdateTwice)
+            {
+                base.InnerUpdate(context);
+            }
+            if (FollowUpTitle != null)
+            {
+                Row.Title = FollowUpTitle;
+                InnerUpdateFollowUpCall(context);
+            }
+        }
+
+        protected override void InnerClone(Internal.DbObject<DocRow, int> clone) => ((Doc)clone).ClonedFrom = this;
+
+        protected override object GetStore() => new DocStore();
+    }
+
+    [DbMapping("Doc", "Id", ndmObjectManaged: true)]
+    public class DocWithoutChildrenInfo : DbObject<DocRow>
+    {
+        public DocWithoutChildrenInfo()
+        {
+        }
+
+        public DocWithoutChildrenInfo(DbObjectArgs args) : base(args)
+        {
+        }
+    }
+
+    public class LineRow
+    {
+        public int Id { get; set; }
+        public int DocId { get; set; }
+        public int Sort { get; set; }
+    }
+
+    [DbMapping("Line", "Id")]
+    public class Line : DbObject<LineRow>
+    {
+        public Line()
+        {
+        }
+
+        public Line(DbObjectArgs args) : base(args)
+        {
+        }
+    }
+
+    public class LineList : ChangeTrackingList<Line>
+    {
     }
 }
