@@ -13,7 +13,7 @@ namespace PELNOVAN.Data.Dbo.Tests
     public sealed class Database : IScope, IDisposable
     {
         public const string Person = "CREATE TABLE [Person] ([Id] int IDENTITY(1,1) PRIMARY KEY, [Name] nvarchar(10) NOT NULL DEFAULT (N'new'), " +
-            "[Note] varchar(max) NULL DEFAULT ('x'), [Code] uniqueidentifier NOT NULL DEFAULT (newid()), [Created] datetime NULL DEFAULT (getdate()), " +
+            "[Note] varchar(max) NULL DEFAULT ('it''s'), [Code] uniqueidentifier NOT NULL DEFAULT (newid()), [Created] datetime NULL DEFAULT (getdate()), " +
             "[Active] bit NOT NULL DEFAULT ((1)), [Amount] decimal(18,2) NULL DEFAULT ((0)), [Data] varbinary(4) NULL)";
 
         public const string Item = "CREATE TABLE [Item] ([Id] int IDENTITY(1,1) PRIMARY KEY, [Name] nvarchar(50) NULL, [RowID] rowversion)";

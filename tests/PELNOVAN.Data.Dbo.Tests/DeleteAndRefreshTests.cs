@@ -21,7 +21,7 @@ namespace PELNOVAN.Data.Dbo.Tests
         [Fact]
         public void Delete_RemovesTheRowAndKeepsACopy()
         {
-            using var db = new Database(Database.Person, "INSERT INTO [Person] ([Name]) VALUES ('Ann')");
+            using var db = new Database(Database.Person, "INSERT INTO [Person] ([Name], [Note]) VALUES ('Ann', '')");
             var person = Factory.Get<Person>(1);
 
             person.Delete();

@@ -19,12 +19,13 @@ namespace PELNOVAN.Data.Dbo.Tests
         [Fact]
         public void InnerUpdate_FollowUpCall_WritesASecondChangeInTheSameTransaction()
         {
-            using var db = NewDatabase();
+            using var db = new Database(new Settings(disableNdm: true), Database.Doc.Replace("[RowID]", "[Created] datetime NULL DEFAULT (getdate()), [RowID]"));
             var doc = new Doc { FollowUpTitle = "b" };
             doc.Row.Title = "a";
 
             doc.Update();
             Assert.Equal("b", db.Execute("SELECT [Title] FROM [Doc]"));
+            Assert.NotNull(doc.Row.Created);
 
             doc.Row.Title = "c";
             doc.FollowUpTitle = "longer than ten";

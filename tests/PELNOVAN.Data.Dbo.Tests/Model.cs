@@ -88,6 +88,7 @@ namespace PELNOVAN.Data.Dbo.Tests
         public string Title { get; set; }
         public Guid? ObjectGUID { get; set; }
         public byte[] RowID { get; set; }
+        public DateTime? Created { get; set; }
     }
 
     public class DocStore

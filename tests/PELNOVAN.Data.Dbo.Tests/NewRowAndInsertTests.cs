@@ -10,7 +10,7 @@ namespace PELNOVAN.Data.Dbo.Tests
             var person = new Person();
 
             Assert.True(person.IsNewRow && person.Exists && person.Id == null);
-            Assert.Equal(("new", "x", true, (decimal?)0m, (DateTime?)null), (person.Row.Name, person.Row.Note, person.Row.Active, person.Row.Amount, person.Row.Created));
+            Assert.Equal(("new", "it's", true, (decimal?)0m, (DateTime?)null), (person.Row.Name, person.Row.Note, person.Row.Active, person.Row.Amount, person.Row.Created));
             Assert.NotEqual(Guid.Empty, person.Row.Code);
             Assert.NotEqual(person.Row.Code, new Person().Row.Code);
         }

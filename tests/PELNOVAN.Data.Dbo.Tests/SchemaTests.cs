@@ -22,7 +22,7 @@ namespace PELNOVAN.Data.Dbo.Tests
             Assert.Equal((typeof(string), DbType.String, false, 10, "new"), (name.ClrType, name.DbType, name.IsNullable, name.CharacterMaxLength, name.DefaultValue.GetDefaulValue()));
             Assert.Equal(10, schema.GetCharacterMaxLength(x => x.Name));
             var note = schema.GetColumn("Note");
-            Assert.Equal((DbType.AnsiString, true, -1, "x"), (note.DbType, note.IsNullable, note.CharacterMaxLength, note.DefaultValue.GetDefaulValue()));
+            Assert.Equal((DbType.AnsiString, true, -1, "it's"), (note.DbType, note.IsNullable, note.CharacterMaxLength, note.DefaultValue.GetDefaulValue()));
             Assert.IsType<NewGuidDefaultValue>(schema.GetColumn("Code").DefaultValue);
             Assert.False(schema.GetColumn("Created").DefaultValue.IsAtomic);
             Assert.Equal(true, schema.GetColumn("Active").DefaultValue.GetDefaulValue());

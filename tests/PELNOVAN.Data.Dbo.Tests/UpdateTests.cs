@@ -17,7 +17,9 @@ namespace PELNOVAN.Data.Dbo.Tests
         public void Query_ChangedRowWithNullColumns_IsWritten()
         {
             using var db = new Database(Database.Person);
-            var person = Factory.Get<Person>(Ann().Id.Value);
+            var id = Ann().Id.Value;
+            db.Execute("UPDATE [Person] SET [Note] = ''");
+            var person = Factory.Get<Person>(id);
 
             person.Row.Name = "Bob";
             person.Update();

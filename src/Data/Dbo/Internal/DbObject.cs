@@ -602,7 +602,7 @@ namespace PELNOVAN.Data.Dbo.Internal
             {
                 using (var cmd = this.Schema.UpdateCommand.GetCommand(
                     objectValues: rowValues,
-                    objectValuesBefore: Row<TRow>.GetValues(this._rowSnapshot, true),
+                    objectValuesBefore: Row<TRow>.GetValues(this._rowSnapshot, false),
                     context: this.DbContext.DataFactory))
                 {
                     this.ExecuteCommandWithDbConcurrencyCheck(cmd);
@@ -625,6 +625,15 @@ namespace PELNOVAN.Data.Dbo.Internal
                 Row<TRow>.SetValue(this._row, this.DbMapping.PrimaryKeyColumnName, this.Id.Value);
             }
 
+            if (this.IsNewRow)
+            {
+                // The insert left the columns without value and with a non-atomic default to the database (see InsertCommand).
+                foreach (var column in this.Schema.Columns.Where(col => col.DefaultValue != null && !col.DefaultValue.IsAtomic && Row<TRow>.GetValue(this._row, col.ColumnName) == null))
+                {
+                    Row<TRow>.SetValue(this._row, column.ColumnName, Row<TRow>.GetValue(rowFromDatabase, column.ColumnName));
+                }
+            }
+
             if(this.DbMapping.ConcurrencyStrategy == ConcurrencyStrategy.RowVersion)
             {
                 var rowVersion = Row<TRow>.GetValue(rowFromDatabase, this.DbMapping.RowVersionColumnName, true);
@@ -639,7 +648,7 @@ namespace PELNOVAN.Data.Dbo.Internal
 
                 using (var cmd = this.Schema.UpdateCommand.GetCommand(
                     objectValues: rowValues,
-                    objectValuesBefore: Row<TRow>.GetValues(rowFromDatabase, true),
+                    objectValuesBefore: Row<TRow>.GetValues(rowFromDatabase, false),
                     context: this.DbContext.DataFactory))
                 {
                     this.ExecuteCommandWithDbConcurrencyCheck(cmd);
@@ -651,7 +660,7 @@ namespace PELNOVAN.Data.Dbo.Internal
         {
             using (var cmd = this.Schema.DeleteCommand.GetCommand(
                         objectValues: Row<TRow>.GetValues(this._row, true),
-                        objectValuesBefore: Row<TRow>.GetValues(this._rowSnapshot, true),
+                        objectValuesBefore: Row<TRow>.GetValues(this._rowSnapshot, false),
                         context: this.DbContext.DataFactory))
             {
                 this.ExecuteCommandWithDbConcurrencyCheck(cmd);

@@ -284,13 +284,13 @@ namespace PELNOVAN.Data.Dbo.Schema.SqlServer
 
             if (defaultValue.StartsWith("('") && defaultValue.EndsWith("')"))
             {
-                var value = defaultValue.Substring(2, defaultValue.Length - 4);
+                var value = defaultValue.Substring(2, defaultValue.Length - 4).Replace("''", "'");
                 return new StaticDefaultValue(defaultValue, value);
             }
 
             if (defaultValue.StartsWith("(N'") && defaultValue.EndsWith("')"))
             {
-                var value = defaultValue.Substring(3, defaultValue.Length - 5);
+                var value = defaultValue.Substring(3, defaultValue.Length - 5).Replace("''", "'");
                 return new StaticDefaultValue(defaultValue, value);
             }
 
