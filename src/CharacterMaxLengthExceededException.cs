@@ -4,7 +4,7 @@ namespace PELNOVAN.Data.Dbo
 {
   public class CharacterMaxLengthExceededException : Exception
   {
-    public CharacterMaxLengthExceededException( IColumn column, object value, int valueLength ) : base( $"The value exceeds the maximum character length.\r\nColumn: {column.ColumnName}\r\n{$"CharacterMaxLength: {column.CharacterMaxLength}\r\n"}{$"Value length: {valueLength}"}" )
+    public CharacterMaxLengthExceededException( IColumn column, object value, int valueLength ) : base( $"The value exceeds the maximum character length.\r\nColumn: {column.ColumnName}\r\nCharacterMaxLength: {column.CharacterMaxLength}\r\nValue length: {valueLength}" )
     {
       Column = column;
       Value = value;

@@ -19,7 +19,7 @@ namespace PELNOVAN.Data.Dbo
 
     public DbMapping( string tableName, string primaryKeyColumnName )
       : this(
-        tableName, primaryKeyColumnName, true, false, NdmObjectColumnNameDefault, ConcurrencyStrategyDefault,
+        tableName, primaryKeyColumnName, IdentityPrimaryKeyDefault, NdmObjectManagedDefault, NdmObjectColumnNameDefault, ConcurrencyStrategyDefault,
         RowVersionColumnNameDefault, null
       )
     {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using FastExpressionCompiler;
-using ExpressionArgType = System.Linq.Expressions.Expression;
 
 namespace PELNOVAN.Data.Dbo.Internal.Expressions
 {

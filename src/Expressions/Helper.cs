@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using System.Reflection;
-using ExpressionArgType = System.Linq.Expressions.Expression;
 
 namespace PELNOVAN.Data.Dbo.Internal.Expressions
 {

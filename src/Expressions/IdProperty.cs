@@ -2,7 +2,6 @@ using System;
 using System.Linq.Expressions;
 using System.Reflection;
 using FastExpressionCompiler;
-using ExpressionArgType = System.Linq.Expressions.Expression;
 
 namespace PELNOVAN.Data.Dbo.Internal.Expressions
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
 using FastExpressionCompiler;
-using ExpressionArgType = System.Linq.Expressions.Expression;
 
 namespace PELNOVAN.Data.Dbo.Internal.Expressions
 {
@@ -24,21 +23,21 @@ namespace PELNOVAN.Data.Dbo.Internal.Expressions
 
         private static ( Dictionary<string, Func<TRow, object?>> PropertyGetDelegates, Dictionary<string, Func<TRow, object?>> PropertyGetDelegatesStructures, Dictionary<string, Func<TRow, object?>> PropertyGetDelegatesArrays) GetPropertyGetDelegates()
         {
-            var d = new Dictionary<string, Func<TRow, object?>>();
-            var ds = new Dictionary<string, Func<TRow, object?>>();
-            var da = new Dictionary<string, Func<TRow, object?>>();
+            var propertyGetDelegates = new Dictionary<string, Func<TRow, object?>>();
+            var propertyGetDelegatesStructures = new Dictionary<string, Func<TRow, object?>>();
+            var propertyGetDelegatesArrays = new Dictionary<string, Func<TRow, object?>>();
 
             foreach (System.Reflection.PropertyInfo propertyInfo in typeof(TRow).GetProperties())
             {
                 var func = GetPropertyGetDelegate(propertyInfo);
-                d.Add(propertyInfo.Name, func);
+                propertyGetDelegates.Add(propertyInfo.Name, func);
                 if (propertyInfo.PropertyType.IsArray)
-                    da.Add(propertyInfo.Name, func);
+                    propertyGetDelegatesArrays.Add(propertyInfo.Name, func);
                 else
-                    ds.Add(propertyInfo.Name, func);
+                    propertyGetDelegatesStructures.Add(propertyInfo.Name, func);
             }
 
-            return (d, ds, da);
+            return (propertyGetDelegates, propertyGetDelegatesStructures, propertyGetDelegatesArrays);
         }
 
         private static Func<TRow, object?> GetPropertyGetDelegate(PropertyInfo propertyInfo)
@@ -50,16 +49,16 @@ namespace PELNOVAN.Data.Dbo.Internal.Expressions
 
         private static Dictionary<string, Action<TRow, object?>> GetPropertySetDelegates()
         {
-            var d = new Dictionary<string, Action<TRow, object?>>();
+            var propertySetDelegates = new Dictionary<string, Action<TRow, object?>>();
 
             foreach (System.Reflection.PropertyInfo propertyInfo in typeof(TRow).GetProperties())
             {
                 var setMethod = propertyInfo.GetSetMethod();
                 if (setMethod != null)
-                    d.Add(propertyInfo.Name, GetPropertySetDelegate(propertyInfo, setMethod));
+                    propertySetDelegates.Add(propertyInfo.Name, GetPropertySetDelegate(propertyInfo, setMethod));
             }
 
-            return d;
+            return propertySetDelegates;
         }
 
         private static Action<TRow, object?> GetPropertySetDelegate(PropertyInfo propertyInfo, MethodInfo setMethod)
@@ -95,7 +94,7 @@ namespace PELNOVAN.Data.Dbo.Internal.Expressions
 
         public static RowChangedInfo Changed(TRow row, TRow rowSnapshot)
         {
-            var base_changed = false;
+            var rowChanged = false;
 
             var valueChangedInfos = new List<ValueChangedInfo>();
 
@@ -105,7 +104,7 @@ namespace PELNOVAN.Data.Dbo.Internal.Expressions
                 var valueSnapshot = GetValue(rowSnapshot, item.Value, true);
 
                 var changed = !Equals(value, valueSnapshot);
-                if (changed) base_changed = true;
+                if (changed) rowChanged = true;
 
                 valueChangedInfos.Add(new ValueChangedInfo(item.Key, changed, value, valueSnapshot));
             }
@@ -116,12 +115,12 @@ namespace PELNOVAN.Data.Dbo.Internal.Expressions
                 var valueSnapshot = (Array?) item.Value.Invoke(rowSnapshot);
 
                 var changed = !ArrayEquals(value, valueSnapshot);
-                if (changed) base_changed = true;
+                if (changed) rowChanged = true;
 
                 valueChangedInfos.Add(new ValueChangedInfo(item.Key, changed, value, valueSnapshot));
             }
 
-            return new RowChangedInfo(base_changed, valueChangedInfos);
+            return new RowChangedInfo(rowChanged, valueChangedInfos);
         }
 
         public static bool ValueChanged(TRow row, TRow rowSnapshot, string columnName)
@@ -158,14 +157,14 @@ namespace PELNOVAN.Data.Dbo.Internal.Expressions
 
         public static IDictionary<string, object?> GetValues(TRow row, bool replaceStringEmptyWithNull = true)
         {
-            var d = new Dictionary<string, object?>();
+            var values = new Dictionary<string, object?>();
 
             foreach (KeyValuePair<string, Func<TRow, object?>> item in PropertyGetDelegates)
             {
-                d.Add(item.Key, GetValue(row, item.Value, replaceStringEmptyWithNull));
+                values.Add(item.Key, GetValue(row, item.Value, replaceStringEmptyWithNull));
             }
 
-            return d;
+            return values;
         }
 
         public static void SetValue(TRow row, string columnName, object? value)

@@ -128,8 +128,8 @@ namespace PELNOVAN.Data.Dbo.Internal
 
                 if (this._ndmObject == null)
                 {
-                    var ObjectGuid = (Guid?)Row<TRow>.GetValue(this._row, this.DbMapping.NdmObjectColumnName, false);
-                    this._ndmObject = ObjectGuid.HasValue ? Management.DbContext.Repository.GetObject(ObjectGuid.Value) : null;
+                    var objectGuid = (Guid?)Row<TRow>.GetValue(this._row, this.DbMapping.NdmObjectColumnName, false);
+                    this._ndmObject = objectGuid.HasValue ? Management.DbContext.Repository.GetObject(objectGuid.Value) : null;
                 }
 
                 return this._ndmObject;

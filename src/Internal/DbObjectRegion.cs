@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using ExpressionArgType = System.Linq.Expressions.Expression;
 
 namespace PELNOVAN.Data.Dbo.Internal
 {

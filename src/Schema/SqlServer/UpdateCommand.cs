@@ -47,8 +47,8 @@ namespace PELNOVAN.Data.Dbo.Schema.SqlServer
             {
                 foreach (var isNullParameter in _isNullParameters)
                 {
-                    var setRowValue = rowOriginal[isNullParameter.Column.ColumnName];
-                    cmd.Parameters.Add(GetDbParameter(cmd, isNullParameter, setRowValue == null ? 1 : 0));
+                    var orgValue = rowOriginal[isNullParameter.Column.ColumnName];
+                    cmd.Parameters.Add(GetDbParameter(cmd, isNullParameter, orgValue == null ? 1 : 0));
                 }
             }
 
