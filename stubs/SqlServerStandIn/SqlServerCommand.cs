@@ -13,6 +13,7 @@ namespace SqlServerStandIn
     {
         private static readonly Regex ScopeIdentity = new(@";?\s*SELECT\s+(@\w+)\s*=\s*SCOPE_IDENTITY\(\)", RegexOptions.IgnoreCase);
         private static readonly Regex CreateTable = new(@"CREATE\s+TABLE\s+\[?(\w+)\]?", RegexOptions.IgnoreCase);
+        private static readonly Regex Where = new(@"^\s*(?:UPDATE|DELETE)\s+(?:FROM\s+)?(?:\[?\w+\]?\.)?\[?(\w+)\]?.*?\bWHERE\b(.*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         // the CLR types that SQL Server gives for its data types
         private static readonly Dictionary<string, Type> Types = new()
@@ -83,6 +84,14 @@ namespace SqlServerStandIn
         {
             var scopeIdentity = ScopeIdentity.Match(CommandText);
             _command.CommandText = Translate(scopeIdentity.Success ? CommandText.Remove(scopeIdentity.Index, scopeIdentity.Length) : CommandText);
+
+            // SQL Server can't compare text, ntext, image and xml with =
+            var where = Where.Match(CommandText);
+            if (where.Success && Run($"SELECT group_concat(name) FROM pragma_table_info('{where.Groups[1].Value}') WHERE lower(type) IN ('text', 'ntext', 'image', 'xml')") is string columns
+                && columns.Split(',').FirstOrDefault(column => Regex.IsMatch(where.Groups[2].Value, $@"\[{Regex.Escape(column)}\]\s*=")) is { } compared)
+            {
+                throw new SqliteException($"The data type of [{compared}] is incompatible in the equal to operator.", 402);
+            }
 
             var result = execute();
 

@@ -90,7 +90,8 @@ FROM sqlite_master m JOIN pragma_table_info(m.name) c WHERE m.type = 'table'";
             return field switch
             {
                 "DATA_TYPE" => name == "integer" ? "int" : name,
-                "CHARACTER_MAXIMUM_LENGTH" => name is "char" or "varchar" or "nchar" or "nvarchar" or "binary" or "varbinary" ? Argument(2) : null,
+                "CHARACTER_MAXIMUM_LENGTH" => name is "char" or "varchar" or "nchar" or "nvarchar" or "binary" or "varbinary" ? Argument(2)
+                    : name is "text" or "image" ? int.MaxValue : name == "ntext" ? int.MaxValue / 2 : null,
                 "NUMERIC_PRECISION" => name is "decimal" or "numeric" ? Argument(2) : null,
                 _ => name is "decimal" or "numeric" ? Argument(3) : null
             };

@@ -54,6 +54,21 @@ namespace PELNOVAN.Data.Dbo.Tests
         }
 
         [Fact]
+        public void Query_TableWithTextColumn_UpdatesAndDeletes()
+        {
+            using var db = new Database(Database.Person.Replace("[Note] varchar(max)", "[Note] text"));
+            Assert.Equal(DbType.AnsiString, DbContext.GetSchema<Person>().GetColumn("Note").DbType);
+            var person = Ann();
+
+            person.Row.Note = "changed";
+            person.Update();
+            Assert.Equal("changed", db.Execute("SELECT [Note] FROM [Person]"));
+
+            person.Delete();
+            Assert.Equal(0, db.Execute("SELECT COUNT(*) FROM [Person]"));
+        }
+
+        [Fact]
         public void RowVersion_UpdateAndDelete()
         {
             using var db = new Database(Database.Item);

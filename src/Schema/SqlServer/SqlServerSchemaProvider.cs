@@ -15,6 +15,9 @@ namespace PELNOVAN.Data.Dbo.Schema.SqlServer
         // see https://msdn.microsoft.com/en-us/library/ms176089.aspx
         private const int MaxCharacter = -1;
 
+        // text, ntext and image have a CHARACTER_MAXIMUM_LENGTH beyond the 8000 of varchar(n) and varbinary(n)
+        private const int MaxComparableCharacter = 8000;
+
         private readonly ConcurrentDictionary<DbMapping, ITable> _schema;
 
 #region CheckIfViewDefinitionPermissionIsGranted Property
@@ -213,7 +216,7 @@ namespace PELNOVAN.Data.Dbo.Schema.SqlServer
                 case "char":
                     return new SqlType(typeof(string), DbType.AnsiStringFixedLength);
                 case "text":
-                    return new SqlType(typeof(string), DbType.String);
+                    return new SqlType(typeof(string), DbType.AnsiString);
                 case "varchar":
                     return new SqlType(typeof(string), DbType.AnsiString);
 
@@ -471,7 +474,8 @@ AND {GetSqlColumnName(rowVersionColumn.ColumnName)} = {GetSqlParameterName(rowVe
 
         private (string, Parameter, List<Parameter>, List<Parameter>) GetDbConcurrencyAwareWhere(List<Column> columns, Column pkColumn)
         {
-            var setColumns = columns.Where(col => col != pkColumn).ToList();
+            // text, ntext, image and xml can't be compared with =, they are left out of the check
+            var setColumns = columns.Where(col => col != pkColumn && col.DbType != DbType.Xml && !(col.CharacterMaxLength > MaxComparableCharacter)).ToList();
 
             var whereColumnNames = setColumns.Select(col =>
             {
@@ -485,8 +489,7 @@ AND {GetSqlColumnName(rowVersionColumn.ColumnName)} = {GetSqlParameterName(rowVe
                 }
             });
 
-            var whereCommandText = $@"WHERE {GetSqlColumnName(pkColumn.ColumnName)} = {GetSqlParameterName(pkColumn.ColumnName)}
-AND {string.Join("\r\nAND ", whereColumnNames)}";
+            var whereCommandText = $@"WHERE {GetSqlColumnName(pkColumn.ColumnName)} = {GetSqlParameterName(pkColumn.ColumnName)}{string.Concat(whereColumnNames.Select(name => $"\r\nAND {name}"))}";
 
             var pkParameter = GetParameter(pkColumn);
 
